@@ -7,7 +7,7 @@ namespace StandardOrderIntegration
 
     using Library.DataProxy;
 
-    using Microsoft.Practices.Unity;
+    using Unity;
     using ALNEVIO.RSProduction.Data.Client.Model;
 
     using DataRepositoryShared;
@@ -197,7 +197,7 @@ namespace StandardOrderIntegration
                         pythonscript.Name = "GetAllItemsOfTypeScript";
                         pythonscript.Namespace = "ALNEVIO.PythonOrderIntegration";
                         pythonscript.Code.Value = "#Runs when GetAllItemsOfType method is called every 10s, item is the PythonOrderIntegration component with item.ReturnList<object> property.\n" +
-                        "That property is returned to the IntegrationManager each run and should be filled in with items to integrate.";
+                        "#That property is returned to the IntegrationManager each run and should be filled in with items to integrate.";
 
                         dm.Save(pythonscript);
 
@@ -337,6 +337,9 @@ namespace StandardOrderIntegration
 
                 // 8beb37bf-b359-4664-98f9-d996179a3031 = Python script guid
                 var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems((new Guid("8beb37bf-b359-4664-98f9-d996179a3031")), true);
+                if (pythonHost == null)
+                    pythonHost = _system.Container.Resolve<IPythonHost>();
+
                 if (PythonScripts.Count > 0)
                 {
                     foreach (dynamic PythonScript in PythonScripts)
