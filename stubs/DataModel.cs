@@ -32,6 +32,7 @@ namespace Library.DataProxy
 
     public class PythonScriptItem : ProxyItem
     {
+        // The stand-in's own entity type ID for Python script items.
         public static readonly Guid TypeGuid = new Guid("3c1f6a52-9d4e-4b7a-8f20-5e6d7c8b9a01");
 
         public PythonScriptItem() : base(TypeGuid)
