@@ -3,22 +3,9 @@
 namespace Library.Data
 {
     using System;
-    using System.Collections.Generic;
-    using Library.Data.Interfaces;
 
     public interface IComponent
     {
-        string ComponentCaption { get; }
-
-        string ComponentDescription { get; }
-
-        Guid ComponentId { get; }
-
-        IComponent Clone();
-
-        List<ComponentSetting> GetDefaultComponentSettings();
-
-        void InitializeComponent(ISystemManager system, List<ComponentSetting> settings, long installationID);
     }
 
     public class ComponentSetting
