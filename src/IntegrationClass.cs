@@ -258,6 +258,9 @@ namespace StandardOrderIntegration
                 }
             }
 
+            // Saving to update status
+            ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).Save(PythonScripts);
+
             return list;
         }
 
@@ -362,6 +365,8 @@ namespace StandardOrderIntegration
                         }
                     }
 
+                    // Saving to update status
+                    ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).Save(PythonScripts);
                 }
                 else
                 {

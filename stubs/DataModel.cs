@@ -130,7 +130,7 @@ namespace ALNEVIO.RSProduction.Data.Client.Model
             items[proxyItem.ID] = proxyItem;
         }
 
-        public void Save(IEnumerable<object> list)
+        public virtual void Save(IEnumerable<object> list)
         {
             foreach (var item in list)
             {

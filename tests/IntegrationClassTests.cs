@@ -14,7 +14,7 @@ namespace StandardOrderIntegration.Tests
     {
         private const string TypesHeader = "from System import Type, String, Int32\nfrom System.Collections.Generic import List\ntypes = List[Type]()\n";
 
-        private readonly DataModel dataModel = new DataModel();
+        private readonly StatusRecordingDataModel dataModel = new StatusRecordingDataModel();
         private readonly SystemManager system;
         private readonly IntegrationClass component = new IntegrationClass();
 
@@ -22,6 +22,24 @@ namespace StandardOrderIntegration.Tests
         {
             system = new SystemManager(dataModel);
             component.InitializeComponent(system, new List<ComponentSetting>(), 1);
+        }
+
+        /// <summary>
+        /// Records the integration items' messages as they are when the component saves them.
+        /// </summary>
+        private class StatusRecordingDataModel : DataModel
+        {
+            public readonly List<string> SavedMessages = new List<string>();
+
+            public override void Save(IEnumerable<object> list)
+            {
+                foreach (IntegrationScriptItem item in list)
+                {
+                    SavedMessages.Add(item.Message);
+                }
+
+                base.Save(list);
+            }
         }
 
         private static PythonScriptItem Script(string code)
@@ -144,6 +162,7 @@ namespace StandardOrderIntegration.Tests
             component.GetAllTypes();
             Assert.False(integration.LastRunOk);
             Assert.Equal("types failed", integration.Message);
+            Assert.Equal("types failed", Assert.Single(dataModel.SavedMessages));
 
             integration.GetAllTypesScript = null;
             integration.GetAllItemsOfTypeScript = Script("raise Exception('import failed')");
@@ -155,6 +174,7 @@ namespace StandardOrderIntegration.Tests
             integration.SaveobjectScript = Script("raise Exception('save failed')");
             component.SaveObjects(new List<object> { "order" });
             Assert.Equal("save failed", integration.Message);
+            Assert.Equal(new[] { "types failed", "import failed", "save failed" }, dataModel.SavedMessages);
         }
 
         [Fact]
