@@ -315,9 +315,7 @@ namespace StandardOrderIntegration
 
         public override List<ComponentSetting> GetDefaultComponentSettings()
         {
-            var settings = new List<ComponentSetting>();
-
-            return settings;
+            return new List<ComponentSetting>();
         }
 
         /// <summary>
