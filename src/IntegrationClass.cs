@@ -95,7 +95,7 @@ namespace StandardOrderIntegration
         public override List<object> GetAllItemsOfType(List<Guid> TypeGuids)
         {
             // 8beb37bf-b359-4664-98f9-d996179a3031 = Python script guid
-            var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems((new Guid("8beb37bf-b359-4664-98f9-d996179a3031")), true);
+            var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems(new Guid("8beb37bf-b359-4664-98f9-d996179a3031"), true);
 
             if (pythonHost == null)
                 pythonHost = _system.Container.Resolve<IPythonHost>();
@@ -228,7 +228,7 @@ namespace StandardOrderIntegration
 
             list.AddRange(RunGetAllTypesLogic());
 
-            var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems((new Guid("8beb37bf-b359-4664-98f9-d996179a3031")), true);
+            var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems(new Guid("8beb37bf-b359-4664-98f9-d996179a3031"), true);
 
             if (pythonHost == null)
                 pythonHost = _system.Container.Resolve<IPythonHost>();
@@ -337,7 +337,7 @@ namespace StandardOrderIntegration
             {
 
                 // 8beb37bf-b359-4664-98f9-d996179a3031 = Python script guid
-                var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems((new Guid("8beb37bf-b359-4664-98f9-d996179a3031")), true);
+                var PythonScripts = ((IDataModel)((IServerClient)_system.ServerClient).GetDataModel()).GetItems(new Guid("8beb37bf-b359-4664-98f9-d996179a3031"), true);
                 if (pythonHost == null)
                     pythonHost = _system.Container.Resolve<IPythonHost>();
 
